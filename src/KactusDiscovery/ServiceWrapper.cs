@@ -2,13 +2,13 @@ using System.ServiceModel;
 
 namespace KactusDiscovery {
     /// <summary>
-    /// Opens a channel of contract T to the application server at host valueA, port valueB.
+    /// Opens a channel of contract T to the application server at host, port.
     /// </summary>
     public class ServiceWrapper<T> {
 
-        public ServiceWrapper(string valueA, string valueB) {
+        public ServiceWrapper(string host, string port) {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KBiPaEnDWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KBiPaEnDWCF"));
             Channel = factory.CreateChannel();
         }
 
