@@ -178,8 +178,7 @@ namespace AppServerBridge {
 
             try {
 
-                object DataResponse = com.AS_DataRequest(ProviderName, dataObj);
-                return DataResponse;
+                return com.AS_DataRequest(ProviderName, dataObj);
 
             }
             catch (System.ServiceModel.FaultException ex) {
@@ -188,8 +187,7 @@ namespace AppServerBridge {
             catch (System.ServiceModel.CommunicationException) {
 
                 InicializaServer();
-                object DataResponse = com.AS_DataRequest(ProviderName, dataObj);
-                return DataResponse;
+                return com.AS_DataRequest(ProviderName, dataObj);
                 
             }
             catch (TimeoutException ex) {
@@ -383,9 +381,7 @@ namespace AppServerBridge {
 
             try {
 
-                DateTime Fecha;
-                Fecha = com.BuscarFechaServidor();
-                return Fecha;
+                return com.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ex) {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
@@ -447,9 +443,7 @@ namespace AppServerBridge {
             try {
                 object[] pData = (object[])pDataIN;
 
-                int Result = com.GenerarRMT(pData);
-
-                return Result;
+                return com.GenerarRMT(pData);
             }
             catch (System.ServiceModel.FaultException ex) {
                 throw new COMException(ex.Message);
