@@ -2,7 +2,7 @@ using System.ServiceModel;
 
 namespace KactusDiscovery {
     /// <summary>
-    /// Opens a channel of contract T to the application server at host, port.
+    /// Opens a channel of contract T to the application server at the given host and port.
     /// </summary>
     public class ServiceWrapper<T> {
 
