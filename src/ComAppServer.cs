@@ -534,13 +534,16 @@ namespace AppServerBridge {
 
 
         /// <summary>
-        /// Creates a fresh channel each call and replaces com without closing the old one. The
-        /// arguments are kept for reconnects.
+        /// Creates a fresh channel each call and aborts the old one, which after a communication
+        /// failure can no longer be closed cleanly. The arguments are kept for reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB) {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null) {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
 
         }

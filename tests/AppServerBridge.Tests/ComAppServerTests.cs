@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -182,6 +183,15 @@ namespace AppServerBridge.Tests {
             Login();
             server.Dispose();
             Assert.Throws<COMException>(() => server.GenerarRMT(new object[] { "a" }));
+        }
+
+        [Fact]
+        public void Set_Appserver_AgainReleasesPreviousChannel() {
+            ICommunicationObject previous = (ICommunicationObject)typeof(ComAppServer)
+                .GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            server.Set_Appserver("127.0.0.1", port.ToString());
+            Assert.Equal(CommunicationState.Closed, previous.State);
+            Login();
         }
 
         // The error paths
